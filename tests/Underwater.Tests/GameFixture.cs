@@ -118,7 +118,8 @@ namespace Underwater.Tests
         }
 
         /// <summary>
-        /// Z on the title, then the 80-tick menu animation; the player is standing on its line.
+        /// Z on the title, the 80-tick menu animation, then the round's first frame, in which the
+        /// player lands on its line.
         /// </summary>
         private void Round()
         {
@@ -126,6 +127,18 @@ namespace Underwater.Tests
             Frames(1, Keys.Z);
             Frames(80);
             Assert.True(Read<bool>(controller, "isStarted"));
+            Assert.True(Guy.IsTouchingGround);
+        }
+
+        /// <summary>
+        /// Runs frames with no key held until the player stands on a line.
+        /// </summary>
+        private void Land()
+        {
+            for (int i = 0; i < 300 && !Guy.IsTouchingGround; i++)
+            {
+                Frames(1);
+            }
             Assert.True(Guy.IsTouchingGround);
         }
 
