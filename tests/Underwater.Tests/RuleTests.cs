@@ -287,7 +287,6 @@ namespace Underwater.Tests
             Assert.Equal(new[] { 240, 479, 717 }, slimes.Take(3));
             Assert.Equal(new[] { 2355, 2950, 3540 }, whaloons.Take(3));
             Assert.Equal(new[] { 5700, 6900, 8090 }, mimics);
-            Title();
         }
 
         [Fact]
@@ -315,7 +314,6 @@ namespace Underwater.Tests
             Step(guy, lines, 9, Keys.X);
             Assert.Equal(6, projectiles.Count);
             Assert.Equal(Vector2.Zero, Read<Vector2>(projectiles[4], "velocity") + Read<Vector2>(projectiles[5], "velocity"));
-            Title();
         }
     }
 }
