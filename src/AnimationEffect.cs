@@ -58,7 +58,12 @@ namespace Underwater
             }   // End if
 
             Rectangle clipRectangle = new Rectangle(sprites[imageIndex].X + (int)tilePosition.X, sprites[imageIndex].Y + (int)tilePosition.Y, sprites[imageIndex].Width, sprites[imageIndex].Height);
-            // Reads the whole sheet and creates a new texture every frame this overload runs.
+            // Reads the whole sheet and creates a new texture every frame this overload runs, so
+            // the last frame's texture is released first; the sheet itself is shared and stays.
+            if (renderTexture != texture)
+            {
+                renderTexture.Dispose();
+            }
             renderTexture = ClipTexture(texture, clipRectangle);
         }   // End Update()
 

@@ -92,8 +92,7 @@ namespace Underwater
         public bool IsMirrored
         {
             get { return isMirrored; }
-            // The setter ignores the value passed and always stores false.
-            set { isMirrored = false; }
+            set { isMirrored = value; }
         }
         public bool IsTouchingGround
         {

@@ -144,13 +144,20 @@ namespace Underwater
                         // At 0.02 per frame, shrinking from 1 to 0.1 takes about 45 frames.
                         scale -= 0.02f;
 
+                        // Held at 0 while waiting, so the sprite never flips and regrowth still
+                        // takes about 20 frames.
+                        if (scale < 0)
+                        {
+                            scale = 0;
+                        }
+
                         if (scale <= 0.1)
                         {
                             isWaning = false;
 
                             // Runs every frame while scale is at or below 0.1 and the player is
                             // airborne; the relocation only happens once the player is grounded,
-                            // and scale keeps falling until then.
+                            // and scale falls to 0 and stays there until then.
                             SetPosition(Guy, Lines);
                         }
                     }
@@ -233,6 +240,7 @@ namespace Underwater
                     scale -= 0.015f;
 
                     animationIndex = 8;
+                    animation[animationIndex].Update();
                     position.Y -= 1f;
 
                     if (scale <= 0f)
@@ -523,8 +531,9 @@ namespace Underwater
             int heightIndex = 0;
             heightIndex *= 28;
 
-            // Index 0 keeps its own tile row; every other strip is forced to row Y 0.
-            for (int i = 1; i < animation.Length; i++)
+            // Index 0 keeps its own tile row; the living strips 1 to 6 are forced to row Y 0,
+            // and strips 7 to 9 keep the rows they were built with.
+            for (int i = 1; i < 7; i++)
             {
                 animation[i].TilePosition = new Vector2(animation[i].TilePosition.X, heightIndex);
             }

@@ -181,6 +181,7 @@ namespace Underwater.Tests
                 mimic.Update(controller, noShots, guy, controller.lines);
             }
             Assert.Equal(1, mimic.Scale);
+            mimic.Update(controller, noShots, guy, controller.lines);
 
             // More than 160 px away, it shrinks, then comes back 100 px behind the player.
             guy.Position = new Vector2(300, guy.Position.Y);
@@ -202,6 +203,8 @@ namespace Underwater.Tests
             Assert.False(mimic.IsActive);
             Assert.Equal(0, mimic.Health);
             Assert.True(mimic.Position.Y < 597);
+            // Its living frame left the death strip on its own row of the sheet.
+            Assert.Equal(new Vector2(26, 28), Read<AnimationEffect[]>(mimic, "animation")[8].TilePosition);
         }
 
         [Fact]
