@@ -181,6 +181,7 @@ namespace Underwater.Tests
                 mimic.Update(controller, noShots, guy, controller.lines);
             }
             Assert.Equal(1, mimic.Scale);
+            // One living frame at full size, which sets the strips' rows.
             mimic.Update(controller, noShots, guy, controller.lines);
 
             // More than 160 px away, it shrinks, then comes back 100 px behind the player.
@@ -203,7 +204,7 @@ namespace Underwater.Tests
             Assert.False(mimic.IsActive);
             Assert.Equal(0, mimic.Health);
             Assert.True(mimic.Position.Y < 597);
-            // Its living frame left the death strip on its own row of the sheet.
+            // The death strip kept its own row of the sheet.
             Assert.Equal(new Vector2(26, 28), Read<AnimationEffect[]>(mimic, "animation")[8].TilePosition);
         }
 
