@@ -31,6 +31,10 @@ namespace Underwater
         float maxPower = 1f;
         float minReload = 15f;
 
+        // No wait shrinks below one second: at 0 or less an enemy came every frame, and Slimes and
+        // Mimics, which leave only when shot, piled up until each frame took longer than a tick.
+        int minWait = 60;
+
         public Spawner()
         {
             timer = 0;
@@ -68,8 +72,9 @@ namespace Underwater
                 enemiesSpawned++;
 
                 slimeTimer = 0;
-                // Each slime shortens the next wait by one frame, starting from 240.
+                // Each slime shortens the next wait by one frame, starting from 240, down to minWait.
                 ttSlime -= 1;
+                if (ttSlime < minWait) { ttSlime = minWait; }
             }
 
             if (enemiesSpawned > 10)
@@ -85,9 +90,10 @@ namespace Underwater
 
                     whaloonTimer = 0;
                     // The first wait is 1500 frames; after that it drops to 600 and then 5 less
-                    // each spawn.
+                    // each spawn, down to minWait.
                     if (ttWhaloon > 600) { ttWhaloon = 600; }
                     ttWhaloon -= 5;
+                    if (ttWhaloon < minWait) { ttWhaloon = minWait; }
                 }
             }
 
@@ -110,8 +116,9 @@ namespace Underwater
                     Control.enemies.Add(mimic);
 
                     mimicTimer = 0;
-                    // First wait is 4500 frames, then 1200, then 10 fewer each time.
+                    // First wait is 4500 frames, then 1200, then 10 fewer each time, down to minWait.
                     if (ttMimic > 1200) { ttMimic = 1200; } else { ttMimic -= 10; }
+                    if (ttMimic < minWait) { ttMimic = minWait; }
                 }
             }
         }
