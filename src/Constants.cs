@@ -22,7 +22,7 @@ namespace Underwater
         public static float SpeedUp = 0.04f;
 
         public static float SFXVolume = 0.5f;
-        public static float BGMolume = 1.0f;
+        public static float BGMVolume = 1.0f;
 
         /// <summary>
         /// Distance in pixels beyond which bounce sounds are silent; also scales stereo pan.

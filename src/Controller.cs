@@ -302,7 +302,7 @@ namespace Underwater
             music = Content.Load<SoundEffect>("Sounds/UnderwaterTrouble");
             bgm = music.CreateInstance();
             bgm.IsLooped = true;
-            bgm.Volume = 1.0f;
+            bgm.Volume = Constants.BGMVolume;
             bgm.Play();
 
             //Load all of guy's animations
