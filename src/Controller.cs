@@ -34,7 +34,7 @@ namespace Underwater
         Texture2D backgroundSky;
         Texture2D background8;
         Texture2D background9;
-        Texture2D background10;
+        Texture2D backgroundLighthouse;
         SoundEffectInstance bgm;
         private SoundEffect music;
         float tabletPosition;
@@ -295,7 +295,7 @@ namespace Underwater
             backgroundSky = Content.Load<Texture2D>("Sky");
             background8 = Content.Load<Texture2D>("Background8");
             background9 = Content.Load<Texture2D>("Background9");
-            background10 = Content.Load<Texture2D>("Lighthouse");
+            backgroundLighthouse = Content.Load<Texture2D>("Lighthouse");
             backgroundMenu = new Animation(Content.Load<Texture2D>("Menu"), new Vector2(160, 180), 320, 200, 320, 200, 0, false);
             instructions = Content.Load<Texture2D>("InstructionsTablet");
             //Load the music and play it
@@ -636,7 +636,7 @@ namespace Underwater
             }
             DrawBackground(background2, new Vector2(640, 256), 0.7f, 0.62f);
             DrawBackground(background3, new Vector2(240, 256), 0.8f, 0.63f);
-            DrawBackground(background10, new Vector2(640, -1280), 0.9f, 0.69f);
+            DrawBackground(backgroundLighthouse, new Vector2(640, -1280), 0.9f, 0.69f);
 
             if (!isStarted && startTimer == 0)
             {
