@@ -605,7 +605,7 @@ namespace Underwater
                             MuzzleFlare = new Particle(muzzleFlare, position + Aim * -8, -0.12f, 3);
                             // The rear flash is turned by pi to point the opposite way from the
                             // front one.
-                            MuzzleFlare.Rotation = (float)Math.Atan2(Aim.Y, Aim.X)+3.1415927f;
+                            MuzzleFlare.Rotation = (float)Math.Atan2(Aim.Y, Aim.X) + MathHelper.Pi;
                             Control.particles.Add(MuzzleFlare);
 
 
