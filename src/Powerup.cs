@@ -154,16 +154,16 @@ namespace Underwater
                     {
                         // Fades linearly with distance, e.g. 180 pixels away gives half volume;
                         // pan reaches -1 or 1 at the hearing edge.
-                        volume = 1f - (distance / (float)Constants.HearingRange);
-                        pan = ((position.X - Control.camera.Position.X) / (float)Constants.HearingRange);
+                        volume = 1f - (distance / Constants.HearingRange);
+                        pan = ((position.X - Control.camera.Position.X) / Constants.HearingRange);
                     }
 
                     if (sound == 0)
-                        Control.soundDictionary["Bounce1"].Play((float)volume * Constants.SFXVolume, 0f, pan);
+                        Control.soundDictionary["Bounce1"].Play(volume * Constants.SFXVolume, 0f, pan);
                     else if (sound == 1)
-                        Control.soundDictionary["Bounce2"].Play((float)volume * Constants.SFXVolume, 0f, pan);
+                        Control.soundDictionary["Bounce2"].Play(volume * Constants.SFXVolume, 0f, pan);
                     else if (sound == 2)
-                        Control.soundDictionary["Bounce3"].Play((float)volume * Constants.SFXVolume, 0f, pan);
+                        Control.soundDictionary["Bounce3"].Play(volume * Constants.SFXVolume, 0f, pan);
                 }
             }
         }

@@ -296,15 +296,15 @@ namespace Underwater
             {
                 //Draw main sprite
                 if (health <= maxHealth / 3)
-                    animationLarge.Draw(SpriteBatch, position, Microsoft.Xna.Framework.Color.White, 0, 1, 0, isMirrored);
+                    animationLarge.Draw(SpriteBatch, position, Color.White, 0, 1, 0, isMirrored);
                 else if (health <= maxHealth / 3 * 2)
-                    animationMedium.Draw(SpriteBatch, position, Microsoft.Xna.Framework.Color.White, 0, 1, 0, isMirrored);
+                    animationMedium.Draw(SpriteBatch, position, Color.White, 0, 1, 0, isMirrored);
                 else if (health <= maxHealth)
-                    animationSmall.Draw(SpriteBatch, position, Microsoft.Xna.Framework.Color.White, 0, 1, 0, isMirrored);
+                    animationSmall.Draw(SpriteBatch, position, Color.White, 0, 1, 0, isMirrored);
             }
             //If it is detonating
             else if(isDetonating)
-                animationInflate.Draw(SpriteBatch, position, Microsoft.Xna.Framework.Color.White, 0, 1, 0, isMirrored);
+                animationInflate.Draw(SpriteBatch, position, Color.White, 0, 1, 0, isMirrored);
 
             //If offscreen, point to it
             if (point != Vector2.Zero)
@@ -342,7 +342,7 @@ namespace Underwater
                 Position.Y = MathHelper.Clamp(position.Y, cPos.Y - 100, cPos.Y + 100 - (25 * BaseScale));
                 // Layer depth -0.81 differs from Slime's -0.8 so the two kinds of arrow sort
                 // apart.
-                pointer.Draw(SpriteBatch, Position, Microsoft.Xna.Framework.Color.White, 0, BaseScale, -0.81f, false);
+                pointer.Draw(SpriteBatch, Position, Color.White, 0, BaseScale, -0.81f, false);
             }
 
             base.Draw(SpriteBatch);
