@@ -101,7 +101,6 @@ namespace Underwater
             // Built from the previous position before it is replaced, so the rectangle lags the
             // new position by a frame.
             rectangle = new Rectangle((int)-position.X - 160, (int)-position.Y - 100, 320, 200);
-            Vector2 offset = new Vector2(160, 100);
 
             position = Guy.Position;
 
@@ -110,7 +109,6 @@ namespace Underwater
             if (position.X >= 1120) position.X = 1120;
             if (position.Y <= -140) position.Y = -140; //Keeps the camera from going too high
 
-            Vector2 tempPosition = Vector2.Zero;
             if (timeSpan > 0 || longTremor)
             {
                 // True only on even counts, so the shake offset changes every second frame and

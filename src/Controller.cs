@@ -721,14 +721,13 @@ namespace Underwater
 
         public void DrawBackground(Texture2D Texture, Vector2 Position, float Distance, float Depth)
         {
-            Vector2 backPos = Position;
             // Both positions are rounded, so parallax offsets land on whole pixels. A Distance of
             // 1 pins a layer to the camera and 0 pins it to the world. For example, Position.X
             // 640, camera X 0 and Distance 0.5 put the layer at 320.
             Vector2 camPos = new Vector2((int)Math.Round(camera.Position.X), (int)Math.Round(camera.Position.Y));
-            Vector2 diffPos = backPos - camPos;
+            Vector2 diffPos = Position - camPos;
             diffPos *= Distance;
-            Vector2 finalPos = new Vector2((int)Math.Round((backPos.X - diffPos.X)), (int)Math.Round((backPos.Y - diffPos.Y)));
+            Vector2 finalPos = new Vector2((int)Math.Round(Position.X - diffPos.X), (int)Math.Round(Position.Y - diffPos.Y));
             spriteBatch.Draw(Texture, finalPos, null, Color.White, 0, Vector2.Zero, 1, SpriteEffects.None, Depth);
         }
     }
