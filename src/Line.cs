@@ -37,18 +37,18 @@ namespace Underwater
         #endregion
 
         // Constructor #1: Initializes line with default values
-        public Line(float a, float b, float x, float y)
+        public Line(float X0, float Y0, float X1, float Y1)
         {
-            point0 = new Vector2(a, b);
-            point1 = new Vector2(x, y);
+            point0 = new Vector2(X0, Y0);
+            point1 = new Vector2(X1, Y1);
             type = 0;
         }
 
         // Constructor #2: Initializes line with arguments
-        public Line(float a, float b, float x, float y, int Type)
+        public Line(float X0, float Y0, float X1, float Y1, int Type)
         {
-            point0 = new Vector2(a, b);
-            point1 = new Vector2(x, y);
+            point0 = new Vector2(X0, Y0);
+            point1 = new Vector2(X1, Y1);
             type = Type;
         }
 
@@ -62,43 +62,43 @@ namespace Underwater
         // Draws line
         public void DrawLine(SpriteBatch SpriteBatch, Texture2D Pixel, Color Colour, Vector2 Point0, Vector2 Point1, float Depth)
         {
-            int a = (int)Math.Floor(Point0.X);
-            int b = (int)Math.Floor(Point1.X);
-            int c = (int)Math.Floor(Point0.Y);
-            int d = (int)Math.Floor(Point1.Y);
+            int x0 = (int)Math.Floor(Point0.X);
+            int x1 = (int)Math.Floor(Point1.X);
+            int y0 = (int)Math.Floor(Point0.Y);
+            int y1 = (int)Math.Floor(Point1.Y);
 
             // When the line rises faster than it runs, x and y are swapped so the loop always
             // steps along the longer axis and leaves no gaps.
-            bool steep = Math.Abs(d - c) > Math.Abs(b - a);
+            bool steep = Math.Abs(y1 - y0) > Math.Abs(x1 - x0);
 
             if (steep)
             {
-                Swap(ref a, ref c);
-                Swap(ref b, ref d);
+                Swap(ref x0, ref y0);
+                Swap(ref x1, ref y1);
             }
             // Orders the endpoints so x only increases; y is swapped with them so the segment
             // stays the same.
-            if (a > b)
+            if (x0 > x1)
             {
-                Swap(ref a, ref b);
-                Swap(ref c, ref d);
+                Swap(ref x0, ref x1);
+                Swap(ref y0, ref y1);
             }
 
-            int deltax = b - a;
-            int deltay = Math.Abs(d - c);
+            int deltax = x1 - x0;
+            int deltay = Math.Abs(y1 - y0);
             // Starting the error at half the run rounds each step to the nearest pixel instead of
             // always stepping late.
             int error = deltax / 2;
-            int y = c;
+            int y = y0;
             int stepy;
-            if (c < d)
+            if (y0 < y1)
                 stepy = 1;
             else
                 stepy = -1;
 
             // The end point is excluded, so a zero-length line draws nothing and a line from x 0
             // to 10 draws 10 pixels.
-            for (int x = a; x < b; x++)
+            for (int x = x0; x < x1; x++)
             {
                 // Swaps the coordinates back when steep so pixels land in screen space.
                 if (steep)
