@@ -202,8 +202,8 @@ namespace Underwater
         }
 
         /// <summary>
-        /// Appends only and does not clear, so callers must pass a fresh list. The insertion order
-        /// fixes the spawn indices. The optional fifth argument takes 0 to 3.
+        /// Appends only and does not clear, so lines must be set to a fresh list first. The
+        /// insertion order fixes the spawn indices. A Line's optional fifth argument takes 0 to 3.
         /// </summary>
         public void BuildWorld()
         {
